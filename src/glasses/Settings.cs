@@ -14,6 +14,25 @@ namespace glasses {
         private static readonly Settings m_instance = new Settings();
 
         /// <summary>
+        /// Creates the program's key and loads what the userCredentials setter stores there; a
+        /// failure is swallowed and leaves the defaults.
+        /// </summary>
+        private Settings() {
+            subkey = @"Software\glasses";
+            try {
+                RegistryKey key = Registry.CurrentUser.CreateSubKey(subkey);
+                _betaTester = (int)key.GetValue("betaTester", 0) != 0;
+                byte[] encrypted = key.GetValue("credits") as byte[];
+                if (encrypted != null) {
+                    string joined = Encoding.UTF8.GetString(ProtectedData.Unprotect(encrypted, null, DataProtectionScope.CurrentUser));
+                    int at = joined.IndexOf(Credentials.separator, StringComparison.Ordinal);
+                    _userCredentials = new Credentials(joined.Substring(0, at), joined.Substring(at + Credentials.separator.Length));
+                }
+            } catch (Exception) {
+            }
+        }
+
+        /// <summary>
         /// Never usable: it always throws, so the only instance is the static one.
         /// </summary>
         private Settings(Settings other) {
