@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -107,11 +108,41 @@ namespace glasses {
 
         private void loaderBackgroudWorker_DoWork(object sender, DoWorkEventArgs e) {
             BackgroundWorker worker = sender as BackgroundWorker;
-            // Blocks until the shared USB mutex is free; if LoadData throws, ReleaseMutex is
-            // skipped.
+            // Blocks until the shared USB mutex is free; it is released even when LoadData throws.
             usbMutex.WaitOne();
-            e.Result = LoadData(worker, e);
-            usbMutex.ReleaseMutex();
+            try {
+                e.Result = LoadData(worker, e);
+            } finally {
+                usbMutex.ReleaseMutex();
+            }
+        }
+
+        /// <summary>
+        /// Argument 0 reads the device's report and gives whether a device answered; argument 1
+        /// writes firmware.bin from the program's folder to the device block by block.
+        /// </summary>
+        private bool LoadData(BackgroundWorker worker, DoWorkEventArgs e) {
+            GlassesUsb usb = GlassesUsb.Open();
+            if ((int)e.Argument == 0) {
+                deviceData = usb == null ? "Nincs csatlakoztatott eszköz." : usb.ReadInfo();
+                return usb != null;
+            }
+            if (usb == null) {
+                throw new InvalidOperationException("Nincs csatlakoztatott eszköz.");
+            }
+            byte[] image = File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "firmware.bin"));
+            for (int offset = 0; offset < image.Length; offset += 1024) {
+                int count = Math.Min(1024, image.Length - offset);
+                usb.WriteBlock(image, offset, count);
+                int percent = (offset + count) * 100 / image.Length;
+                worker.ReportProgress(percent, "\n" + percent + "%");
+            }
+            return true;
+        }
+
+        private void loaderBackgroudWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
+            richTextBox1.Text = deviceData;
+            button1.Enabled = e.Error == null && (bool)e.Result;
         }
 
         /// <summary>
@@ -134,6 +165,14 @@ namespace glasses {
                 loaderBackgroudWorker.ProgressChanged += new ProgressChangedEventHandler(loaderBackgroudWorker_ProgressChanged);
                 loaderBackgroudWorker.RunWorkerAsync(1);
             }
+        }
+
+        /// <summary>
+        /// After an error the button is enabled again, so that the update can be retried.
+        /// </summary>
+        private void loaderBackgroudWorker_FwDownloadCompleted(object sender, RunWorkerCompletedEventArgs e) {
+            richTextBox1.Text = richTextBox1.Text + (e.Error == null ? "\nKész." : "\nHiba: " + e.Error.Message);
+            button1.Enabled = e.Error != null;
         }
 
         private void FirmwareUpdate_FormClosing(object sender, FormClosingEventArgs e) {
