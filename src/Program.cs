@@ -1,0 +1,14 @@
+using System;
+using System.Windows.Forms;
+
+namespace glasses {
+
+    internal static class Program {
+
+        [STAThread]
+        private static void Main() {
+            Application.EnableVisualStyles();
+            Application.Run(new MainForm());
+        }
+    }
+}
