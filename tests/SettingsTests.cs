@@ -8,7 +8,7 @@ using Xunit;
 public class SettingsTests : IDisposable {
 
     private WebInterop page = new WebInterop();
-    private RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\glasses");
+    private RegistryKey key => Registry.CurrentUser.CreateSubKey(@"Software\glasses");
 
     public void Dispose() {
         page.logout();

@@ -59,12 +59,12 @@ namespace glasses {
             // and then the cached value stays unchanged.
             set {
                 try {
-                    RegistryKey key;
                     if (value == null) {
                         // DeleteValue with false does not throw when "credits" is already absent,
                         // so logging out twice is harmless.
-                        key = Registry.CurrentUser.OpenSubKey(subkey, true);
-                        key.DeleteValue("credits", false);
+                        using (RegistryKey key = Registry.CurrentUser.OpenSubKey(subkey, true)) {
+                            key.DeleteValue("credits", false);
+                        }
                         _userCredentials = value;
                         return;
                     }
@@ -77,8 +77,9 @@ namespace glasses {
                     // decrypt it.
                     byte[] encrypted = ProtectedData.Protect(plain, null, DataProtectionScope.CurrentUser);
 
-                    key = Registry.CurrentUser.OpenSubKey(subkey, true);
-                    key.SetValue("credits", encrypted);
+                    using (RegistryKey key = Registry.CurrentUser.OpenSubKey(subkey, true)) {
+                        key.SetValue("credits", encrypted);
+                    }
                     // The cache is updated only after the registry write succeeds.
                     _userCredentials = value;
                 } catch (Exception) {
