@@ -19,10 +19,10 @@ namespace glasses {
         /// Called from page script with untyped values; the login is saved only when both values
         /// are strings, otherwise nothing changes.
         /// </summary>
-        public void saveUser(object o1, object o2) {
+        public void saveUser(object username, object password) {
 
-            string u = o1 as string;
-            string p = o2 as string;
+            string u = username as string;
+            string p = password as string;
 
             if (u != null && p != null) {
                 Settings.Instance.userCredentials = new Credentials(u, p);
